@@ -260,6 +260,12 @@ namespace PELVAZA_Classifier_NS
 
 		private void AddStatusLine(string strStatus)
 		{
+			// Lines from the search thread are handed to the form's thread, which owns the box.
+			if (InvokeRequired)
+			{
+				Invoke(new Action<string>(AddStatusLine), new object[] { strStatus });
+				return;
+			}
 			// Appended in the working directory, opened and closed for every line.
 			StreamWriter writer = new StreamWriter("Patent Classifier Builder log.txt", true);
 			if (writer != null)
@@ -311,6 +317,7 @@ namespace PELVAZA_Classifier_NS
 					WebResponse response = wr.GetResponse();
 					Stream datastream = response.GetResponseStream();
 					string strData = (new StreamReader(datastream, System.Text.Encoding.ASCII)).ReadToEnd();
+					response.Close();
 					// Line breaks become spaces and runs of spaces collapse to one, so the
 					// patterns below match across former line breaks and their literal single
 					// spaces (such as "<td> </td>" and "</font></p> <p>") line up.
@@ -398,6 +405,7 @@ namespace PELVAZA_Classifier_NS
 					WebResponse response = wr.GetResponse();
 					Stream datastream = response.GetResponseStream();
 					string strData = (new StreamReader(datastream, System.Text.Encoding.ASCII)).ReadToEnd();
+					response.Close();
 					strData = strData.Replace('\r', ' ').Replace('\n', ' ').Replace("&nbsp;", " ").Replace("&quot;", "'");
 					while (strData.IndexOf("  ") != -1)
 					{
@@ -496,6 +504,7 @@ namespace PELVAZA_Classifier_NS
 					WebResponse response = wr.GetResponse();
 					Stream datastream = response.GetResponseStream();
 					string strData = (new StreamReader(datastream, System.Text.Encoding.ASCII)).ReadToEnd();
+					response.Close();
 					strData = strData.Replace('\r', ' ').Replace('\n', ' ').Replace("&nbsp;", " ").Replace("&quot;", "'");
 					while (strData.IndexOf("  ") != -1)
 					{
@@ -601,6 +610,7 @@ namespace PELVAZA_Classifier_NS
 			if (thread != null)
 			{
 				thread.Abort();
+				thread = null;
 				AddStatusLine("Search aborted at " + DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
 				btnStartSearch.Text = "Start Search";
 				return;

@@ -1,0 +1,129 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using PELVAZA_Classifier_NS;
+using Xunit;
+using static PELVAZA_Tests.Helpers;
+
+namespace PELVAZA_Tests
+{
+	/// <summary>
+	/// The Classifier Builder (004), driven through its form's own handlers against the stand-in site.
+	/// </summary>
+	public class ClassifierBuilderTests : IDisposable
+	{
+		private string						strDatabase;
+		private PELVAZA_Classifier_Builder	form;
+
+		public ClassifierBuilderTests()
+		{
+			strDatabase = NewDatabase();
+			form = new PELVAZA_Classifier_Builder();
+			form.Show();
+			Box("txtDatabase").Text = strDatabase;
+		}
+
+		public void Dispose()
+		{
+			form.Close();
+		}
+
+		private TextBox Box(string strName)
+		{
+			return (TextBox)Get(form, strName);
+		}
+
+		private string Row(string strClass, string strSubclass, string strColumns)
+		{
+			return string.Join(";", Rows(strDatabase, "select " + strColumns + " from Classes where Class = '" + strClass + "' and Subclass = '" + strSubclass + "';"));
+		}
+
+		private void Search(string strBeginningClass)
+		{
+			Box("txtBeginningClass").Text = strBeginningClass;
+			Click(form, "btnStartSearch_Click");
+			Assert.True(WaitUntil(() => Get(form, "thread") == null));
+		}
+
+		[Fact]
+		public void StartSearchCrawlsEveryClassWithParentsAlongIndentLevels()
+		{
+			Search("");
+
+			Assert.Equal(new[] { "101|PRINTING|0|-1", "102|AMMUNITION AND EXPLOSIVES|0|-1", "104|RAILWAYS|0|-1" }, Rows(strDatabase, "select Class, Title, Parent, IndentLevel from Classes where Subclass = '000' order by Class;"));
+			string				strClassID = Row("101", "000", "ID");
+			// 1 (level 0) under the class, 2 (1) under 1, 3 (2) under 2, 4 (1) under 1, 5 (0) under the class.
+			Assert.Equal(strClassID + "|0", Row("101", "1", "Parent, IndentLevel"));
+			Assert.Equal(Row("101", "1", "ID") + "|1", Row("101", "2", "Parent, IndentLevel"));
+			Assert.Equal(Row("101", "2", "ID") + "|2", Row("101", "3", "Parent, IndentLevel"));
+			Assert.Equal(Row("101", "1", "ID") + "|1", Row("101", "4", "Parent, IndentLevel"));
+			Assert.Equal(strClassID + "|0|PLATEN PRESSES", Row("101", "5", "Parent, IndentLevel, Title"));
+			Assert.Equal("This class provides for printing on sheets and webs.  Typewriters are in class 400.", Row("101", "000", "Description"));
+			Assert.Equal("Presses whose cylinder is turned by a train of gears.", Row("101", "2", "Description"));
+			Assert.Equal("Rails laid on sleepers.", Row("104", "1", "Description"));
+
+			string				strStatus = Box("txtStatus").Text;
+			Assert.Contains("Indexed 3 classes.", strStatus);
+			Assert.Contains("Added 5 subclasses in class 101.", strStatus);
+			Assert.Contains("Search completed at ", strStatus);
+			Assert.Contains("Added 5 subclasses in class 101.", File.ReadAllText("Patent Classifier Builder log.txt"));
+		}
+
+		[Fact]
+		public void StartSearchBeginsAtTheBeginningClassAndKeepsRowsOnARerun()
+		{
+			Search("102");
+			Search("102");
+
+			Assert.Equal(new[] { "102", "104" }, Rows(strDatabase, "select Class from Classes where Subclass = '000' order by Class;"));
+			Assert.Single(Rows(strDatabase, "select ID from Classes where Class = '102' and Subclass = '2';"));
+		}
+
+		[Fact]
+		public void TheSameButtonAbortsARunAndThenStartsAgain()
+		{
+			Click(form, "btnStartSearch_Click");
+			Assert.Equal("Abort", ((Button)Get(form, "btnStartSearch")).Text);
+			Click(form, "btnStartSearch_Click");
+
+			Assert.Contains("Search aborted at ", Box("txtStatus").Text);
+			Assert.Equal("Start Search", ((Button)Get(form, "btnStartSearch")).Text);
+			System.Threading.Thread.Sleep(2000);
+			Assert.DoesNotContain("Search completed", Box("txtStatus").Text);
+
+			Search("");
+			Assert.Contains("Search completed at ", Box("txtStatus").Text);
+			Assert.Equal(3, Rows(strDatabase, "select ID from Classes where Subclass = '000';").Count);
+		}
+
+		[Fact]
+		public void FetchClassAndDescribeClassWorkOnOneClass()
+		{
+			Box("txtFetchClass").Text = "101";
+			Click(form, "btnFetch_Click");
+			Box("txtDescribeClass").Text = "101";
+			Click(form, "btnDescribe_Click");
+
+			// Without the class row, top-level subclasses get Parent -1.
+			Assert.Equal("-1|ROTARY PRESSES|Presses with a rotating printing cylinder.", Row("101", "1", "Parent, Title, Description"));
+			Assert.Equal("An electric motor drives the gear train.", Row("101", "3", "Description"));
+			Assert.Empty(Rows(strDatabase, "select ID from Classes where Class <> '101';"));
+			Assert.Contains("Added 5 subclasses in class 101.", Box("txtStatus").Text);
+		}
+
+		[Fact]
+		public void EmptyBoxesAndMissingDatabaseAreReported()
+		{
+			Click(form, "btnFetch_Click");
+			Assert.StartsWith("Please enter a class first.", Box("txtStatus").Text);
+
+			Box("txtDatabase").Text = strDatabase + ".missing";
+			Box("txtDescribeClass").Text = "101";
+			Click(form, "btnDescribe_Click");
+			Assert.StartsWith("Please select database first.", Box("txtStatus").Text);
+			Click(form, "btnStartSearch_Click");
+			Assert.StartsWith("Please select database first.", Box("txtStatus").Text);
+			Assert.Null(Get(form, "thread"));
+		}
+	}
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Mono.Data.Sqlite;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PELVAZA_Tests
+{
+	/// <summary>
+	/// What the tests share: a new database from the shipped schema, and the forms' private
+	/// members, reached as their own handlers reach them.
+	/// </summary>
+	public static class Helpers
+	{
+		public const string		strDatabaseName = "Patent Classification Database.mdb";
+
+		public static string Root()
+		{
+			string				strDirectory = AppDomain.CurrentDomain.BaseDirectory;
+
+			while (! File.Exists(Path.Combine(strDirectory, "Patent Classification Database.sql")))
+			{
+				strDirectory = Path.GetDirectoryName(strDirectory.TrimEnd('/'));
+			}
+
+			return strDirectory;
+		}
+
+		/// <summary>
+		/// Makes a new working directory holding an empty database, as the README makes one, and
+		/// moves into it, so that files the programs write land there.
+		/// </summary>
+		public static string NewDatabase()
+		{
+			string				strDirectory = Path.Combine(Path.GetTempPath(), "pelvaza-" + Guid.NewGuid().ToString("N"));
+			string				strDatabase = Path.Combine(strDirectory, strDatabaseName);
+
+			Directory.CreateDirectory(strDirectory);
+			Environment.CurrentDirectory = strDirectory;
+			Execute(strDatabase, File.ReadAllText(Path.Combine(Root(), "Patent Classification Database.sql")));
+			return strDatabase;
+		}
+
+		public static void Execute(string strDatabase, string strSQL)
+		{
+			using (SqliteConnection connection = new SqliteConnection("Data Source=" + strDatabase))
+			{
+				connection.Open();
+				new SqliteCommand(strSQL, connection).ExecuteNonQuery();
+			}
+		}
+
+		/// <summary>
+		/// Rows of a query, each column as text ("" for null).
+		/// </summary>
+		public static List<string> Rows(string strDatabase, string strSQL)
+		{
+			List<string>		listRows = new List<string>();
+
+			using (SqliteConnection connection = new SqliteConnection("Data Source=" + strDatabase))
+			{
+				connection.Open();
+				SqliteDataReader	reader = new SqliteCommand(strSQL, connection).ExecuteReader();
+
+				while (reader.Read())
+				{
+					string[]			astrColumns = new string[reader.FieldCount];
+
+					for (int i = 0; i < reader.FieldCount; i ++)
+					{
+						astrColumns[i] = reader.IsDBNull(i) ? "" : reader.GetValue(i).ToString();
+					}
+
+					listRows.Add(string.Join("|", astrColumns));
+				}
+
+				reader.Close();
+			}
+
+			return listRows;
+		}
+
+		public static object Get(object objectForm, string strField)
+		{
+			return objectForm.GetType().GetField(strField, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(objectForm);
+		}
+
+		public static object Call(object objectForm, string strMethod, params object[] aobjectArguments)
+		{
+			return objectForm.GetType().GetMethod(strMethod, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(objectForm, aobjectArguments);
+		}
+
+		/// <summary>
+		/// Clicks a button through its form's own handler.
+		/// </summary>
+		public static void Click(object objectForm, string strHandler)
+		{
+			Call(objectForm, strHandler, objectForm, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// Waits, up to a minute, with the forms' messages handled meanwhile, as a running program's.
+		/// </summary>
+		public static bool WaitUntil(Func<bool> condition)
+		{
+			for (int i = 0; i < 600 && ! condition(); i ++)
+			{
+				Application.DoEvents();
+				Thread.Sleep(100);
+			}
+
+			return condition();
+		}
+	}
+}
