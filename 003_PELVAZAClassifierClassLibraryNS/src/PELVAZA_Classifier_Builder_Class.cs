@@ -51,9 +51,8 @@ namespace PELVAZA_Classifier_Class_Library_NS
 
 		public void AbortSearch()
 		{
-			// A thread that is blocked, for example on a network read, is not in the Running
-			// state, so it is not aborted here and only the reference is cleared.
-			if ((thread != null) && (thread.ThreadState == ThreadState.Running))
+			// The thread is aborted wherever it stands, a blocked network read included.
+			if ((thread != null) && thread.IsAlive)
 			{
 				thread.Abort();
 			}
@@ -144,6 +143,7 @@ namespace PELVAZA_Classifier_Class_Library_NS
 					response = request.GetResponse();
 					objStream = response.GetResponseStream();
 					strSource = (new StreamReader(objStream, Encoding.ASCII)).ReadToEnd();
+					response.Close();
 					// Line breaks and runs of spaces are collapsed to single spaces so the regexes
 					// can match across what were separate lines.
 					strSource = strSource.Replace("\r", " ").Replace("\n", " ").Replace("&nbsp;", " ").Replace("&quot;", "'");
@@ -274,6 +274,7 @@ namespace PELVAZA_Classifier_Class_Library_NS
 
 						objStream = response.GetResponseStream();
 						strSource = (new StreamReader(objStream, Encoding.ASCII)).ReadToEnd();
+						response.Close();
 						strSource = strSource.Replace("\r", " ").Replace("\n", " ").Replace("&nbsp;", " ").Replace("&quot;", "'");
 
 						while (strSource.IndexOf("  ") != -1)
@@ -465,6 +466,7 @@ namespace PELVAZA_Classifier_Class_Library_NS
 	
 						objStream = response.GetResponseStream();
 						strSource = (new StreamReader(objStream, Encoding.ASCII)).ReadToEnd();
+						response.Close();
 						strSource = strSource.Replace("\r", " ").Replace("\n", " ").Replace("&nbsp;", " ").Replace("&quot;", "'");
 
 						while (strSource.IndexOf("  ") != -1)

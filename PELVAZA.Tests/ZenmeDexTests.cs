@@ -1,0 +1,138 @@
+using System;
+using System.Threading;
+using System.Windows.Forms;
+using PELVAZA_Classifier_Class_Library_NS;
+using Xunit;
+using static PELVAZA_Tests.Helpers;
+
+namespace PELVAZA_Tests
+{
+	/// <summary>
+	/// ZenmeDex (001): the dialog that its Main opens on the working directory, over the library's
+	/// builder class (003), against the stand-in site.
+	/// </summary>
+	public class ZenmeDexTests : IDisposable
+	{
+		private string		strDatabase;
+		private PELVAZA_Classifier_Builder_Service_Configurator_Dialog dialog;
+
+		public ZenmeDexTests()
+		{
+			strDatabase = NewDatabase();
+			dialog = new PELVAZA_Classifier_Builder_Service_Configurator_Dialog(Environment.CurrentDirectory);
+			dialog.Show();
+		}
+
+		public void Dispose()
+		{
+			dialog.Close();
+		}
+
+		private string Status()
+		{
+			return ((TextBox)Get(dialog, "txtStatus")).Text;
+		}
+
+		private void Run(string strBeginningClass, bool bOverrideFreshness)
+		{
+			((TextBox)Get(dialog, "txtBeginningClass")).Text = strBeginningClass;
+			((CheckBox)Get(dialog, "checkOverrideFreshness")).Checked = bOverrideFreshness;
+			Click(dialog, "btnStart_Click");
+			Assert.True(WaitUntil(() => ((Button)Get(dialog, "btnStart")).Enabled));
+		}
+
+		private string Row(string strClass, string strSubclass, string strColumns)
+		{
+			return string.Join(";", Rows(strDatabase, "select " + strColumns + " from Classes where Class = '" + strClass + "' and Subclass = '" + strSubclass + "';"));
+		}
+
+		[Fact]
+		public void CrawlFillsClassesSubclassesAndDescriptions()
+		{
+			Run("", false);
+
+			Assert.Equal(new[] { "101|PRINTING|0|-1", "102|AMMUNITION AND EXPLOSIVES|0|-1", "104|RAILWAYS|0|-1" }, Rows(strDatabase, "select Class, Title, Parent, IndentLevel from Classes where Subclass = '' order by Class;"));
+			string				strClassID = Row("101", "", "ID");
+			Assert.Equal(strClassID + "|0", Row("101", "1", "Parent, IndentLevel"));
+			Assert.Equal(Row("101", "1", "ID") + "|1", Row("101", "2", "Parent, IndentLevel"));
+			Assert.Equal(Row("101", "2", "ID") + "|2", Row("101", "3", "Parent, IndentLevel"));
+			Assert.Equal(Row("101", "1", "ID") + "|1", Row("101", "4", "Parent, IndentLevel"));
+			Assert.Equal(strClassID + "|0|MISCELLANEOUS", Row("101", "Unnumbered1", "Parent, IndentLevel, Title"));
+			Assert.Equal(strClassID + "|0", Row("101", "5", "Parent, IndentLevel"));
+			Assert.Equal("This class provides for printing on sheets and webs.  Typewriters are in class 400.", Row("101", "", "Description"));
+			Assert.Equal("Presses whose cylinder is turned by a train of gears.", Row("101", "2", "Description"));
+			Assert.Equal("This class provides for railways and their tracks. ", Row("104", "", "Description"));
+
+			Assert.Contains("Indexed 3 classes.", Status());
+			Assert.Contains("Added 6 subclasses in class 101.", Status());
+			Assert.Contains("Added 5 descriptions for class 101.", Status());
+			Assert.Contains("Search completed at ", Status());
+		}
+
+		[Fact]
+		public void ProgressShowsTheCurrentClass()
+		{
+			PELVAZA_Classifier_Builder_Class builder = (PELVAZA_Classifier_Builder_Class)Get(dialog, "builder");
+
+			// Held where a run stands while it parses the second of three classes.
+			builder.bComplete = false;
+			builder.iCurrentClass = 2;
+			builder.iTotalClasses = 3;
+			builder.strCurrentClass = "102";
+			Call(dialog, "timer_Tick", dialog, EventArgs.Empty);
+
+			Assert.Equal("Class 2 of 3: 102", ((Label)Get(dialog, "lblProgress")).Text);
+		}
+
+		[Fact]
+		public void BeginningClassCrawlsItAndThoseAfterIt()
+		{
+			Run("102", false);
+
+			Assert.Equal(new[] { "102", "104" }, Rows(strDatabase, "select distinct Class from Classes order by Class;"));
+		}
+
+		[Fact]
+		public void ASecondRunSkipsUnchangedPagesUnlessOverridden()
+		{
+			Run("", false);
+			int					iRows = Rows(strDatabase, "select ID from Classes;").Count;
+
+			Run("", false);
+			Assert.Contains("Skipping Subclasses update for class 101 (has not been updated since last parsed.)", Status());
+			Assert.Contains("Skipping Descriptions update for class 104 (has not been updated since last parsed.)", Status());
+			Assert.Equal(iRows, Rows(strDatabase, "select ID from Classes;").Count);
+
+			((TextBox)Get(dialog, "txtStatus")).Text = "";
+			Run("", true);
+			Assert.DoesNotContain("Skipping", Status());
+			Assert.Contains("Added 6 subclasses in class 101.", Status());
+			Assert.Equal(iRows, Rows(strDatabase, "select ID from Classes;").Count);
+		}
+
+		[Fact]
+		public void AbortStopsARunAndStartWorksAgain()
+		{
+			Click(dialog, "btnStart_Click");
+			Click(dialog, "btnAbort_Click");
+			Assert.True(WaitUntil(() => ((Button)Get(dialog, "btnStart")).Enabled));
+			Thread.Sleep(1000);
+			Call(dialog, "timer_Tick", dialog, EventArgs.Empty);
+			Assert.DoesNotContain("Search completed", Status());
+
+			Run("", false);
+			Assert.Contains("Search completed at ", Status());
+			Assert.Equal(12, Rows(strDatabase, "select ID from Classes;").Count);
+		}
+
+		[Fact]
+		public void AMissingDatabaseStartsNothing()
+		{
+			((TextBox)Get(dialog, "txtDatabase")).Text = strDatabase + ".missing";
+			Click(dialog, "btnStart_Click");
+
+			Assert.StartsWith("Database " + strDatabase + ".missing not found.", Status());
+			Assert.True(((PELVAZA_Classifier_Builder_Class)Get(dialog, "builder")).bComplete);
+		}
+	}
+}
