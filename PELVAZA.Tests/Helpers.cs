@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Mono.Data.Sqlite;
+using PELVAZA_Classifier_Class_Library_NS;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -83,6 +84,20 @@ namespace PELVAZA_Tests
 			}
 
 			return listRows;
+		}
+
+		/// <summary>
+		/// Fills the database in the working directory as ZenmeDex does, with one crawl of the
+		/// stand-in site.
+		/// </summary>
+		public static void Crawl()
+		{
+			PELVAZA_Classifier_Builder_Service_Configurator_Dialog dialog = new PELVAZA_Classifier_Builder_Service_Configurator_Dialog(Environment.CurrentDirectory);
+
+			dialog.Show();
+			Click(dialog, "btnStart_Click");
+			Assert.True(WaitUntil(() => ((Button)Get(dialog, "btnStart")).Enabled));
+			dialog.Close();
 		}
 
 		public static object Get(object objectForm, string strField)
