@@ -44,9 +44,10 @@ namespace PELVAZA_Class_Explorer_NS
 
 				txtKeywordSearch.Text = queryParameter.Replace("+", " ");
 
-				// Empty entries are kept, so "a++b" gives "a", "", "b". The empty token becomes
-				// "%%" and matches any non-null value.
-				searchTokens = queryParameter.Split('+');
+				// Under Server.Transfer the query string arrives URL-decoded, so the "+" between
+				// words reads as a space: both split. Empty entries are kept, so "a++b" gives "a",
+				// "", "b". The empty token becomes "%%" and matches any non-null value.
+				searchTokens = queryParameter.Split('+', ' ');
 
 				checkSearchClassNames.Checked=	Request.Params["Names"] == "Y";
 				checkSearchDescriptions.Checked = Request.Params["Descriptions"] == "Y";

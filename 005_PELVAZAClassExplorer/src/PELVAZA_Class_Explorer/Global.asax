@@ -1,0 +1,1 @@
+<%@ Application Inherits="PELVAZA_Class_Explorer.Global" %>
