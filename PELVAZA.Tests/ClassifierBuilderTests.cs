@@ -33,11 +33,6 @@ namespace PELVAZA_Tests
 			return (TextBox)Get(form, strName);
 		}
 
-		private string Row(string strClass, string strSubclass, string strColumns)
-		{
-			return string.Join(";", Rows(strDatabase, "select " + strColumns + " from Classes where Class = '" + strClass + "' and Subclass = '" + strSubclass + "';"));
-		}
-
 		private void Search(string strBeginningClass)
 		{
 			Box("txtBeginningClass").Text = strBeginningClass;
@@ -51,16 +46,16 @@ namespace PELVAZA_Tests
 			Search("");
 
 			Assert.Equal(new[] { "101|PRINTING|0|-1", "102|AMMUNITION AND EXPLOSIVES|0|-1", "104|RAILWAYS|0|-1" }, Rows(strDatabase, "select Class, Title, Parent, IndentLevel from Classes where Subclass = '000' order by Class;"));
-			string				strClassID = Row("101", "000", "ID");
+			string				strClassID = Row(strDatabase, "101", "000", "ID");
 			// 1 (level 0) under the class, 2 (1) under 1, 3 (2) under 2, 4 (1) under 1, 5 (0) under the class.
-			Assert.Equal(strClassID + "|0", Row("101", "1", "Parent, IndentLevel"));
-			Assert.Equal(Row("101", "1", "ID") + "|1", Row("101", "2", "Parent, IndentLevel"));
-			Assert.Equal(Row("101", "2", "ID") + "|2", Row("101", "3", "Parent, IndentLevel"));
-			Assert.Equal(Row("101", "1", "ID") + "|1", Row("101", "4", "Parent, IndentLevel"));
-			Assert.Equal(strClassID + "|0|PLATEN PRESSES", Row("101", "5", "Parent, IndentLevel, Title"));
-			Assert.Equal("This class provides for printing on sheets and webs.  Typewriters are in class 400.", Row("101", "000", "Description"));
-			Assert.Equal("Presses whose cylinder is turned by a train of gears.", Row("101", "2", "Description"));
-			Assert.Equal("Rails laid on sleepers.", Row("104", "1", "Description"));
+			Assert.Equal(strClassID + "|0", Row(strDatabase, "101", "1", "Parent, IndentLevel"));
+			Assert.Equal(Row(strDatabase, "101", "1", "ID") + "|1", Row(strDatabase, "101", "2", "Parent, IndentLevel"));
+			Assert.Equal(Row(strDatabase, "101", "2", "ID") + "|2", Row(strDatabase, "101", "3", "Parent, IndentLevel"));
+			Assert.Equal(Row(strDatabase, "101", "1", "ID") + "|1", Row(strDatabase, "101", "4", "Parent, IndentLevel"));
+			Assert.Equal(strClassID + "|0|PLATEN PRESSES", Row(strDatabase, "101", "5", "Parent, IndentLevel, Title"));
+			Assert.Equal("This class provides for printing on sheets and webs.  Typewriters are in class 400.", Row(strDatabase, "101", "000", "Description"));
+			Assert.Equal("Presses whose cylinder is turned by a train of gears.", Row(strDatabase, "101", "2", "Description"));
+			Assert.Equal("Rails laid on sleepers.", Row(strDatabase, "104", "1", "Description"));
 
 			string				strStatus = Box("txtStatus").Text;
 			Assert.Contains("Indexed 3 classes.", strStatus);
@@ -105,8 +100,8 @@ namespace PELVAZA_Tests
 			Click(form, "btnDescribe_Click");
 
 			// Without the class row, top-level subclasses get Parent -1.
-			Assert.Equal("-1|ROTARY PRESSES|Presses with a rotating printing cylinder.", Row("101", "1", "Parent, Title, Description"));
-			Assert.Equal("An electric motor drives the gear train.", Row("101", "3", "Description"));
+			Assert.Equal("-1|ROTARY PRESSES|Presses with a rotating printing cylinder.", Row(strDatabase, "101", "1", "Parent, Title, Description"));
+			Assert.Equal("An electric motor drives the gear train.", Row(strDatabase, "101", "3", "Description"));
 			Assert.Empty(Rows(strDatabase, "select ID from Classes where Class <> '101';"));
 			Assert.Contains("Added 5 subclasses in class 101.", Box("txtStatus").Text);
 		}

@@ -87,6 +87,14 @@ namespace PELVAZA_Tests
 		}
 
 		/// <summary>
+		/// The given columns of one class's or subclass's row.
+		/// </summary>
+		public static string Row(string strDatabase, string strClass, string strSubclass, string strColumns)
+		{
+			return string.Join(";", Rows(strDatabase, "select " + strColumns + " from Classes where Class = '" + strClass + "' and Subclass = '" + strSubclass + "';"));
+		}
+
+		/// <summary>
 		/// Fills the database in the working directory as ZenmeDex does, with one crawl of the
 		/// stand-in site.
 		/// </summary>

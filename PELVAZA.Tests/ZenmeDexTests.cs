@@ -41,27 +41,22 @@ namespace PELVAZA_Tests
 			Assert.True(WaitUntil(() => ((Button)Get(dialog, "btnStart")).Enabled));
 		}
 
-		private string Row(string strClass, string strSubclass, string strColumns)
-		{
-			return string.Join(";", Rows(strDatabase, "select " + strColumns + " from Classes where Class = '" + strClass + "' and Subclass = '" + strSubclass + "';"));
-		}
-
 		[Fact]
 		public void CrawlFillsClassesSubclassesAndDescriptions()
 		{
 			Run("", false);
 
 			Assert.Equal(new[] { "101|PRINTING|0|-1", "102|AMMUNITION AND EXPLOSIVES|0|-1", "104|RAILWAYS|0|-1" }, Rows(strDatabase, "select Class, Title, Parent, IndentLevel from Classes where Subclass = '' order by Class;"));
-			string				strClassID = Row("101", "", "ID");
-			Assert.Equal(strClassID + "|0", Row("101", "1", "Parent, IndentLevel"));
-			Assert.Equal(Row("101", "1", "ID") + "|1", Row("101", "2", "Parent, IndentLevel"));
-			Assert.Equal(Row("101", "2", "ID") + "|2", Row("101", "3", "Parent, IndentLevel"));
-			Assert.Equal(Row("101", "1", "ID") + "|1", Row("101", "4", "Parent, IndentLevel"));
-			Assert.Equal(strClassID + "|0|MISCELLANEOUS", Row("101", "Unnumbered1", "Parent, IndentLevel, Title"));
-			Assert.Equal(strClassID + "|0", Row("101", "5", "Parent, IndentLevel"));
-			Assert.Equal("This class provides for printing on sheets and webs.  Typewriters are in class 400.", Row("101", "", "Description"));
-			Assert.Equal("Presses whose cylinder is turned by a train of gears.", Row("101", "2", "Description"));
-			Assert.Equal("This class provides for railways and their tracks. ", Row("104", "", "Description"));
+			string				strClassID = Row(strDatabase, "101", "", "ID");
+			Assert.Equal(strClassID + "|0", Row(strDatabase, "101", "1", "Parent, IndentLevel"));
+			Assert.Equal(Row(strDatabase, "101", "1", "ID") + "|1", Row(strDatabase, "101", "2", "Parent, IndentLevel"));
+			Assert.Equal(Row(strDatabase, "101", "2", "ID") + "|2", Row(strDatabase, "101", "3", "Parent, IndentLevel"));
+			Assert.Equal(Row(strDatabase, "101", "1", "ID") + "|1", Row(strDatabase, "101", "4", "Parent, IndentLevel"));
+			Assert.Equal(strClassID + "|0|MISCELLANEOUS", Row(strDatabase, "101", "Unnumbered1", "Parent, IndentLevel, Title"));
+			Assert.Equal(strClassID + "|0", Row(strDatabase, "101", "5", "Parent, IndentLevel"));
+			Assert.Equal("This class provides for printing on sheets and webs.  Typewriters are in class 400.", Row(strDatabase, "101", "", "Description"));
+			Assert.Equal("Presses whose cylinder is turned by a train of gears.", Row(strDatabase, "101", "2", "Description"));
+			Assert.Equal("This class provides for railways and their tracks. ", Row(strDatabase, "104", "", "Description"));
 
 			Assert.Contains("Indexed 3 classes.", Status());
 			Assert.Contains("Added 6 subclasses in class 101.", Status());
