@@ -45,14 +45,7 @@ namespace PELVAZA_Tests
 		{
 			Search("");
 
-			Assert.Equal(new[] { "101|PRINTING|0|-1", "102|AMMUNITION AND EXPLOSIVES|0|-1", "104|RAILWAYS|0|-1" }, Rows(strDatabase, "select Class, Title, Parent, IndentLevel from Classes where Subclass = '000' order by Class;"));
-			string				strClassID = Row(strDatabase, "101", "000", "ID");
-			// 1 (level 0) under the class, 2 (1) under 1, 3 (2) under 2, 4 (1) under 1, 5 (0) under the class.
-			Assert.Equal(strClassID + "|0", Row(strDatabase, "101", "1", "Parent, IndentLevel"));
-			Assert.Equal(Row(strDatabase, "101", "1", "ID") + "|1", Row(strDatabase, "101", "2", "Parent, IndentLevel"));
-			Assert.Equal(Row(strDatabase, "101", "2", "ID") + "|2", Row(strDatabase, "101", "3", "Parent, IndentLevel"));
-			Assert.Equal(Row(strDatabase, "101", "1", "ID") + "|1", Row(strDatabase, "101", "4", "Parent, IndentLevel"));
-			Assert.Equal(strClassID + "|0|PLATEN PRESSES", Row(strDatabase, "101", "5", "Parent, IndentLevel, Title"));
+			AssertClassesAndParentsAlongIndentLevels(strDatabase, "000");
 			Assert.Equal("This class provides for printing on sheets and webs.  Typewriters are in class 400.", Row(strDatabase, "101", "000", "Description"));
 			Assert.Equal("Presses whose cylinder is turned by a train of gears.", Row(strDatabase, "101", "2", "Description"));
 			Assert.Equal("Rails laid on sleepers.", Row(strDatabase, "104", "1", "Description"));

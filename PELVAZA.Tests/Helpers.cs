@@ -95,6 +95,22 @@ namespace PELVAZA_Tests
 		}
 
 		/// <summary>
+		/// Both builders' rule: the sample's class rows (Subclass strClassSubclass), and subclasses
+		/// 1 (level 0) under the class, 2 (1) under 1, 3 (2) under 2, 4 (1) under 1, 5 (0) under
+		/// the class.
+		/// </summary>
+		public static void AssertClassesAndParentsAlongIndentLevels(string strDatabase, string strClassSubclass)
+		{
+			Assert.Equal(new[] { "101|PRINTING|0|-1", "102|AMMUNITION AND EXPLOSIVES|0|-1", "104|RAILWAYS|0|-1" }, Rows(strDatabase, "select Class, Title, Parent, IndentLevel from Classes where Subclass = '" + strClassSubclass + "' order by Class;"));
+			string				strClassID = Row(strDatabase, "101", strClassSubclass, "ID");
+			Assert.Equal(strClassID + "|0", Row(strDatabase, "101", "1", "Parent, IndentLevel"));
+			Assert.Equal(Row(strDatabase, "101", "1", "ID") + "|1", Row(strDatabase, "101", "2", "Parent, IndentLevel"));
+			Assert.Equal(Row(strDatabase, "101", "2", "ID") + "|2", Row(strDatabase, "101", "3", "Parent, IndentLevel"));
+			Assert.Equal(Row(strDatabase, "101", "1", "ID") + "|1", Row(strDatabase, "101", "4", "Parent, IndentLevel"));
+			Assert.Equal(strClassID + "|0|PLATEN PRESSES", Row(strDatabase, "101", "5", "Parent, IndentLevel, Title"));
+		}
+
+		/// <summary>
 		/// Fills the database in the working directory as ZenmeDex does, with one crawl of the
 		/// stand-in site.
 		/// </summary>

@@ -46,14 +46,8 @@ namespace PELVAZA_Tests
 		{
 			Run("", false);
 
-			Assert.Equal(new[] { "101|PRINTING|0|-1", "102|AMMUNITION AND EXPLOSIVES|0|-1", "104|RAILWAYS|0|-1" }, Rows(strDatabase, "select Class, Title, Parent, IndentLevel from Classes where Subclass = '' order by Class;"));
-			string				strClassID = Row(strDatabase, "101", "", "ID");
-			Assert.Equal(strClassID + "|0", Row(strDatabase, "101", "1", "Parent, IndentLevel"));
-			Assert.Equal(Row(strDatabase, "101", "1", "ID") + "|1", Row(strDatabase, "101", "2", "Parent, IndentLevel"));
-			Assert.Equal(Row(strDatabase, "101", "2", "ID") + "|2", Row(strDatabase, "101", "3", "Parent, IndentLevel"));
-			Assert.Equal(Row(strDatabase, "101", "1", "ID") + "|1", Row(strDatabase, "101", "4", "Parent, IndentLevel"));
-			Assert.Equal(strClassID + "|0|MISCELLANEOUS", Row(strDatabase, "101", "Unnumbered1", "Parent, IndentLevel, Title"));
-			Assert.Equal(strClassID + "|0", Row(strDatabase, "101", "5", "Parent, IndentLevel"));
+			AssertClassesAndParentsAlongIndentLevels(strDatabase, "");
+			Assert.Equal(Row(strDatabase, "101", "", "ID") + "|0|MISCELLANEOUS", Row(strDatabase, "101", "Unnumbered1", "Parent, IndentLevel, Title"));
 			Assert.Equal("This class provides for printing on sheets and webs.  Typewriters are in class 400.", Row(strDatabase, "101", "", "Description"));
 			Assert.Equal("Presses whose cylinder is turned by a train of gears.", Row(strDatabase, "101", "2", "Description"));
 			Assert.Equal("This class provides for railways and their tracks. ", Row(strDatabase, "104", "", "Description"));
