@@ -100,7 +100,19 @@ namespace PELVAZA_Tests
 		}
 
 		[Fact]
-		public void EmptyBoxesAndMissingDatabaseAreReported()
+		public void FetchAndDescribeCannotBeClickedWhileASearchRuns()
+		{
+			Box("txtFetchClass").Text = Box("txtDescribeClass").Text = "101";
+			Click(form, "btnStartSearch_Click");
+			((Button)Get(form, "btnFetch")).PerformClick();
+			((Button)Get(form, "btnDescribe")).PerformClick();
+			Assert.True(WaitUntil(() => Get(form, "thread") == null));
+
+			Assert.Equal(3, Rows(strDatabase, "select ID from Classes where Subclass = '000';").Count);
+		}
+
+		[Fact]
+		public void EmptyBoxesAndMissingOrBrokenDatabasesAreReported()
 		{
 			Click(form, "btnFetch_Click");
 			Assert.StartsWith("Please enter a class first.", Box("txtStatus").Text);
@@ -111,6 +123,14 @@ namespace PELVAZA_Tests
 			Assert.StartsWith("Please select database first.", Box("txtStatus").Text);
 			Click(form, "btnStartSearch_Click");
 			Assert.StartsWith("Please select database first.", Box("txtStatus").Text);
+			Assert.Null(Get(form, "thread"));
+
+			File.WriteAllText(strDatabase, "not a database");
+			Box("txtDatabase").Text = strDatabase;
+			Click(form, "btnDescribe_Click");
+			Assert.StartsWith("Error: ", Box("txtStatus").Text);
+			Click(form, "btnStartSearch_Click");
+			Assert.StartsWith("Error: ", Box("txtStatus").Text);
 			Assert.Null(Get(form, "thread"));
 		}
 	}

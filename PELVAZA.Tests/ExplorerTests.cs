@@ -59,6 +59,13 @@ namespace PELVAZA_Tests
 			explorer.LoadDatabase();
 
 			Assert.Equal(new[] { "102: AMMUNITION AND EXPLOSIVES", "104: RAILWAYS" }, Texts(Tree().Nodes));
+
+			// A load that fails, with a node selected, keeps no nodes of the one before, whose entries
+			// the new loader lacks.
+			Tree().SelectedNode = Tree().Nodes[0];
+			File.WriteAllText(strOther, "not a database");
+			explorer.LoadDatabase();
+			Assert.Empty(Tree().Nodes);
 		}
 
 		[Fact]

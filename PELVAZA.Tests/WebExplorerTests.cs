@@ -18,11 +18,11 @@ namespace PELVAZA_Tests
 		private WebClient		client = new WebClient { Proxy = null };
 		private Uri				uriPage;
 		private string			strPage;
+		private string			strSiteDatabase = Path.Combine(Root(), "005_PELVAZAClassExplorer/src/PELVAZA_Class_Explorer/db");
 
 		public WebExplorerTests()
 		{
 			string				strDatabase = NewDatabase();
-			string				strSiteDatabase = Path.Combine(Root(), "005_PELVAZAClassExplorer/src/PELVAZA_Class_Explorer/db");
 
 			Crawl();
 			Directory.CreateDirectory(strSiteDatabase);
@@ -66,6 +66,11 @@ namespace PELVAZA_Tests
 			Assert.Contains("<a href=\"./ClassExplorerSubclass.aspx?Subclass=101\">PRINTING</a>", strPage);
 			Assert.Contains("<a href=\"./ClassExplorerSubclass.aspx?Subclass=102\">AMMUNITION AND EXPLOSIVES</a>", strPage);
 			Assert.Contains("<a href=\"./ClassExplorerSubclass.aspx?Subclass=104\">RAILWAYS</a>", strPage);
+
+			// A row that cannot be read is reported.
+			Execute(Path.Combine(strSiteDatabase, strDatabaseName), "update Classes set Title = null where Class = '104';");
+			Open("ClassExplorer.aspx");
+			Assert.Contains("<span id=\"lblError\">Error: ", strPage);
 		}
 
 		[Fact]
@@ -83,6 +88,10 @@ namespace PELVAZA_Tests
 
 			Post("btnBackToClassList", "Back to Class List");
 			Assert.Contains("Subclass=104\">RAILWAYS</a>", strPage);
+
+			Execute(Path.Combine(strSiteDatabase, strDatabaseName), "update Classes set Description = null where Class = '101' and Subclass = '2';");
+			Open("ClassExplorerSubclass.aspx?Subclass=101.2");
+			Assert.Contains("<span id=\"lblError\">Error: ", strPage);
 		}
 
 		[Fact]

@@ -1,4 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using PELVAZA_Classifier_Class_Library_NS;
@@ -97,6 +102,60 @@ namespace PELVAZA_Tests
 			Assert.DoesNotContain("Skipping", Status());
 			Assert.Contains("Added 6 subclasses in class 101.", Status());
 			Assert.Equal(iRows, Rows(strDatabase, "select ID from Classes;").Count);
+		}
+
+		/// <summary>
+		/// A proxy that serves the stand-in site's pages with one Last-Modified, but breaks off its
+		/// first answer for each class's page partway through the body.
+		/// </summary>
+		private static int BreakingProxy()
+		{
+			TcpListener			listener = new TcpListener(IPAddress.Loopback, 0);
+			HashSet<string>		setBroken = new HashSet<string>();
+
+			listener.Start();
+			new Thread(() =>
+			{
+				while (true)
+				{
+					using (TcpClient client = listener.AcceptTcpClient())
+					{
+						StreamReader	reader = new StreamReader(client.GetStream());
+						string			strPath = new Uri(reader.ReadLine().Split(' ')[1]).AbsolutePath;
+						string			strBody = File.ReadAllText(Path.Combine(Root(), "stubs/site" + strPath));
+						bool			bBreak = strPath.Contains("/uspc") && setBroken.Add(strPath);
+						byte[]			abyteAnswer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nLast-Modified: Mon, 14 Dec 2026 00:00:00 GMT\r\nTransfer-Encoding: chunked\r\nConnection: close\r\n\r\n" + strBody.Length.ToString("x") + "\r\n" + (bBreak ? strBody.Substring(0, strBody.Length / 2) : strBody + "\r\n0\r\n\r\n"));
+
+						while (reader.ReadLine() != "")
+						{
+						}
+
+						client.GetStream().Write(abyteAnswer, 0, abyteAnswer.Length);
+					}
+				}
+			}) { IsBackground = true }.Start();
+			return ((IPEndPoint)listener.LocalEndpoint).Port;
+		}
+
+		[Fact]
+		public void APageBrokenOffIsParsedWholeOnTheRetry()
+		{
+			IWebProxy			proxy = WebRequest.DefaultWebProxy;
+
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + BreakingProxy());
+			try
+			{
+				Run("104", false);
+			}
+			finally
+			{
+				WebRequest.DefaultWebProxy = proxy;
+			}
+
+			Assert.Contains("Error while parsing page for subclass 104: ", Status());
+			Assert.Contains("Error while parsing description page for class 104: ", Status());
+			Assert.Equal("TRACKS|Rails laid on sleepers.", Row(strDatabase, "104", "1", "Title, Description"));
+			Assert.Equal("This class provides for railways and their tracks. ", Row(strDatabase, "104", "", "Description"));
 		}
 
 		[Fact]

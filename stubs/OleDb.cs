@@ -47,8 +47,11 @@ namespace System.Data.OleDb
 				throw new FileNotFoundException("Could not find file '" + strFile + "'.", strFile);
 			}
 
-			connection = new SqliteConnection("Data Source=" + strFile + ";Default Timeout=30");
-			connection.Open();
+			SqliteConnection	sqliteConnection = new SqliteConnection("Data Source=" + strFile + ";Default Timeout=30");
+
+			// As with Jet, a file that is not a database fails to open and leaves the connection closed.
+			sqliteConnection.Open();
+			connection = sqliteConnection;
 		}
 
 		public void Close()

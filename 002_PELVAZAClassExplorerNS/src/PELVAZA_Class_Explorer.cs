@@ -412,11 +412,15 @@ namespace PELVAZA_Class_Explorer_NS
 
 		public void LoadDatabase()
 		{
+			// The nodes of an earlier load go while the loader that holds their entries is still in
+			// place: removing the selected node selects another, and a new loader may lack it.
+			treeClasses.Nodes.Clear();
 			loader = new PELVAZA_Classifier_Loader_Class(txtDatabase.Text);
 			DatabaseLoadProgressIndicator dlpi = new DatabaseLoadProgressIndicator(loader);
 			// ShowDialog blocks until the progress dialog closes, so bSuccess is read only after
 			// loading ends.
 			dlpi.ShowDialog();
+			dlpi.Dispose();
 
 			if (loader.bSuccess)
 			{

@@ -15,7 +15,7 @@ namespace PELVAZA_Classifier_Class_Library_NS
 	/// </summary>
 	public class PELVAZA_Classifier_Builder_Class
 	{
-		public Queue		queueOutputMessages = new Queue();
+		public Queue		queueOutputMessages = Queue.Synchronized(new Queue());
 		public string		strBeginningClass = "";
 		public bool			bOverrideFreshness = false;
 		public Thread		thread = null;
@@ -108,15 +108,15 @@ namespace PELVAZA_Classifier_Class_Library_NS
 
 			queueOutputMessages.Enqueue("Search completed at " + DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
 			strCurrentClass = "";
-			// The thread reference is cleared before bComplete is set, so BeginSearch can start a
-			// new run while the connection is still being closed.
-			thread = null;
 
 			if (connection.State == System.Data.ConnectionState.Open)
 			{
 				connection.Close();
 			}
 
+			// The thread reference is cleared only once this run's connection is closed, so a new
+			// run begun by BeginSearch keeps its own.
+			thread = null;
 			bComplete = true;
 		}
 
@@ -173,7 +173,7 @@ namespace PELVAZA_Classifier_Class_Library_NS
 						{
 							try
 							{
-								// Insert the class row only once. Database errors are swallowed so
+								// Insert the class row only once. Database errors are reported, and
 								// the class is still returned for the subclass and description
 								// passes.
 								iCount = int.Parse(CreateCommand("select count(*) from Classes where Class = ? and subclass = '';", connection, strID).ExecuteScalar().ToString());
@@ -183,8 +183,9 @@ namespace PELVAZA_Classifier_Class_Library_NS
 									CreateCommand("insert into Classes (Class, Subclass, Title, Parent, IndentLevel, Description) values (?, '', ?, 0, -1, '');", connection, strID, strTitle).ExecuteNonQuery();
 								}
 							}
-							catch (Exception)
+							catch (Exception exception)
 							{
+								queueOutputMessages.Enqueue("Warning: Couldn't add class " + strID + ": " + exception.Message);
 							}
 
 							arrayListClasses.Add(strID);
@@ -262,15 +263,10 @@ namespace PELVAZA_Classifier_Class_Library_NS
 						MatchCollection			collectionMatches;
 
 						// The date row and the subclass rows are cleared before parsing. A failure
-						// partway through leaves a fresh date row but only some subclass rows, and
-						// the retry redoes the whole page.
+						// partway through leaves no date row and only some subclass rows, and the
+						// retry redoes the whole page.
 						CreateCommand("delete from ClassDates where Class = ?;", connection, strClassID).ExecuteNonQuery();
 						CreateCommand("delete from Classes where Class = ? and Subclass <> '';", connection, strClassID).ExecuteNonQuery();
-
-						// A missing Last-Modified header is stored as an empty string. It can then
-						// match a later response only if that response also has a header equal to
-						// an empty string.
-						CreateCommand("insert into ClassDates (Class, SubclassesLastModified, DescriptionsLastModified) values (?, ?, '');", connection, strClassID, response.Headers["Last-Modified"] ?? "").ExecuteNonQuery();
 
 						objStream = response.GetResponseStream();
 						strSource = (new StreamReader(objStream, Encoding.ASCII)).ReadToEnd();
@@ -373,9 +369,12 @@ namespace PELVAZA_Classifier_Class_Library_NS
 								{	
 									CreateCommand("insert into Classes (Class, Subclass, Title, Parent, IndentLevel, Description) values (?, ?, ?, ?, ?, '');", connection, strClassID, strID, strTitle, iParent, iIndentLevel).ExecuteNonQuery();
 								}
+
+								iSubclassesFetched++;
 							}
-							catch (Exception)
+							catch (Exception exception)
 							{
+								queueOutputMessages.Enqueue("Warning: Couldn't add subclass " + strID + " in class " + strClassID + ": " + exception.Message);
 							}
 
 							try
@@ -390,10 +389,12 @@ namespace PELVAZA_Classifier_Class_Library_NS
 								// tracks indent levels for the rows that follow.
 								stackTrack.Push(-2);
 							}
-
-							iSubclassesFetched++;
 						}
 
+						// The date is recorded once the whole page is parsed. A missing Last-Modified
+						// header is stored as an empty string. It can then match a later response only
+						// if that response also has a header equal to an empty string.
+						CreateCommand("insert into ClassDates (Class, SubclassesLastModified, DescriptionsLastModified) values (?, ?, '');", connection, strClassID, response.Headers["Last-Modified"] ?? "").ExecuteNonQuery();
 						queueOutputMessages.Enqueue("Added " + iSubclassesFetched + " subclasses in class " + strClassID + ".");
 					}
 				}
@@ -459,11 +460,6 @@ namespace PELVAZA_Classifier_Class_Library_NS
 						Match					matchSection;
 						MatchCollection			collectionMatches;
 
-						// The timestamp is recorded before parsing. If parsing later fails with an
-						// exception, the retry still refetches, because this path does not compare
-						// timestamps until the next run.
-						CreateCommand("update ClassDates set DescriptionsLastModified = ? where Class = ?;", connection, response.Headers["Last-Modified"] ?? "", strClassID).ExecuteNonQuery();
-	
 						objStream = response.GetResponseStream();
 						strSource = (new StreamReader(objStream, Encoding.ASCII)).ReadToEnd();
 						response.Close();
@@ -511,8 +507,9 @@ namespace PELVAZA_Classifier_Class_Library_NS
 								CreateCommand("update Classes set Description = ? where Class = ? and subclass = '';", connection, strDescription, strClassID).ExecuteNonQuery();
 								iDescriptionsFetched++;
 							}
-							catch (Exception)
+							catch (Exception exception)
 							{
+								queueOutputMessages.Enqueue("Warning: Couldn't add the description of class " + strClassID + ": " + exception.Message);
 							}
 						}
 
@@ -545,12 +542,16 @@ namespace PELVAZA_Classifier_Class_Library_NS
 									CreateCommand("update Classes set Description = ? where Class = ? and subclass = ?;", connection, strSubclassDescription, strClassID, strSubclass).ExecuteNonQuery();
 									iDescriptionsFetched++;
 								}
-								catch (Exception)
+								catch (Exception exception)
 								{
+									queueOutputMessages.Enqueue("Warning: Couldn't add the description of subclass " + strSubclass + " in class " + strClassID + ": " + exception.Message);
 								}
 							}
 						}
 
+						// The timestamp is recorded once the whole page is parsed, so a retry after a
+						// failure does not take the page as unchanged.
+						CreateCommand("update ClassDates set DescriptionsLastModified = ? where Class = ?;", connection, response.Headers["Last-Modified"] ?? "", strClassID).ExecuteNonQuery();
 						queueOutputMessages.Enqueue("Added " + iDescriptionsFetched + " descriptions for class " + strClassID + ".");
 					}
 				}

@@ -285,10 +285,10 @@ namespace PELVAZA_Classifier_NS
 			}
 		}
 
-		private void Search()
+		private void Search(object objectBeginningClass)
 		{
 			AddStatusLine("Search started at " + DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
-			ArrayList classes = ParseClassPage(txtBeginningClass.Text);
+			ArrayList classes = ParseClassPage((string)objectBeginningClass);
 			foreach (string strClassID in classes)
 			{
 				// Subclasses go in before descriptions because the description updates only touch
@@ -297,8 +297,15 @@ namespace PELVAZA_Classifier_NS
 				ParseDescriptionPage(strClassID);
 			}
 			AddStatusLine("Search completed at " + DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
-			// Cleared so the next click starts a new search rather than aborting.
-			thread = null;
+			connection.Close();
+			// Cleared on the form's thread, with the button's label, so the next click starts a new
+			// search rather than aborting.
+			Invoke(new MethodInvoker(delegate
+			{
+				thread = null;
+				btnStartSearch.Text = "Start Search";
+				btnFetch.Enabled = btnDescribe.Enabled = true;
+			}));
 		}
 
 		private ArrayList ParseClassPage(string strBeginningClass)
@@ -356,8 +363,9 @@ namespace PELVAZA_Classifier_NS
 									insertCommand.ExecuteNonQuery();
 								}
 							}
-							catch (Exception)
+							catch (Exception eError)
 							{
+								AddStatusLine("Error while adding class " + strClassID + ": " + eError.Message);
 							}
 
 							// Listed even when its row already existed or the insert failed, so
@@ -457,9 +465,13 @@ namespace PELVAZA_Classifier_NS
 								insertCommand.Parameters.AddWithValue("@Title", strTitle);
 								insertCommand.ExecuteNonQuery();
 							}
+							// Counts every parsed row that is stored, including rows that were already
+							// stored.
+							nSubclassesAdded++;
 						}
-						catch (Exception)
+						catch (Exception eError)
 						{
+							AddStatusLine("Error while adding subclass " + strSubclassID + " in class " + strClassID + ": " + eError.Message);
 						}
 
 						try
@@ -476,9 +488,6 @@ namespace PELVAZA_Classifier_NS
 							// indent level; children of this row then get Parent -2.
 							nParentStack.Push(-2);
 						}
-
-						// Counts every parsed row, including rows that were already stored.
-						nSubclassesAdded++;
 					}
 					break;
 				}
@@ -554,8 +563,9 @@ namespace PELVAZA_Classifier_NS
 							nDescriptionAdded++;
 
 						}
-						catch (Exception)
+						catch (Exception eError)
 						{
+							AddStatusLine("Error while adding the description of class " + strClassID + ": " + eError.Message);
 						}
 					}
 
@@ -588,8 +598,9 @@ namespace PELVAZA_Classifier_NS
 								updateCommand.ExecuteNonQuery();
 								nDescriptionAdded++;
 							}
-							catch (Exception)
+							catch (Exception eError)
 							{
+								AddStatusLine("Error while adding the description of subclass " + strSubclassID + " in class " + strClassID + ": " + eError.Message);
 							}
 						}
 					}
@@ -611,8 +622,10 @@ namespace PELVAZA_Classifier_NS
 			{
 				thread.Abort();
 				thread = null;
+				connection.Close();
 				AddStatusLine("Search aborted at " + DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
 				btnStartSearch.Text = "Start Search";
+				btnFetch.Enabled = btnDescribe.Enabled = true;
 				return;
 			}
 
@@ -623,16 +636,19 @@ namespace PELVAZA_Classifier_NS
 			}
 			// Share Deny None lets other programs open the same file during the crawl.
 			connection = new OleDbConnection("Jet OLEDB:Global Partial Bulk Ops=2;Jet OLEDB:Registry Path=;Jet OLEDB:Database Locking Mode=1;Jet OLEDB:Database Password=;Data Source=" + txtDatabase.Text + ";Password=;Jet OLEDB:Engine Type=5;Jet OLEDB:Global Bulk Transactions=1;Provider=\"Microsoft.Jet.OLEDB.4.0\";Jet OLEDB:System database=;Jet OLEDB:SFP=False;Extended Properties=;Mode=Share Deny None;Jet OLEDB:New Database Password=;Jet OLEDB:Create System Database=False;Jet OLEDB:Don\'t Copy Locale on Compact=False;Jet OLEDB:Compact Without Replica Repair=False;User ID=Admin;Jet OLEDB:Encrypt Database=False");
-			connection.Open();
 			try
 			{
+				connection.Open();
 				if (connection.State == System.Data.ConnectionState.Open)
 				{
 					btnStartSearch.Text = "Abort";
-					thread = new Thread(new ThreadStart(this.Search));
+					// Fetch and Describe would replace and close the search's connection.
+					btnFetch.Enabled = btnDescribe.Enabled = false;
+					thread = new Thread(new ParameterizedThreadStart(this.Search));
 					// A background thread does not keep the process alive once the form closes.
 					thread.IsBackground = true;
-					thread.Start();
+					// The beginning class is read here, on the form's thread, which owns the box.
+					thread.Start(txtBeginningClass.Text);
 				}
 				else
 				{
@@ -660,7 +676,14 @@ namespace PELVAZA_Classifier_NS
 			}
 			// Runs on the UI thread, so the form is unresponsive until this class is parsed.
 			connection = new OleDbConnection("Jet OLEDB:Global Partial Bulk Ops=2;Jet OLEDB:Registry Path=;Jet OLEDB:Database Locking Mode=1;Jet OLEDB:Database Password=;Data Source=" + txtDatabase.Text + ";Password=;Jet OLEDB:Engine Type=5;Jet OLEDB:Global Bulk Transactions=1;Provider=\"Microsoft.Jet.OLEDB.4.0\";Jet OLEDB:System database=;Jet OLEDB:SFP=False;Extended Properties=;Mode=Share Deny None;Jet OLEDB:New Database Password=;Jet OLEDB:Create System Database=False;Jet OLEDB:Don\'t Copy Locale on Compact=False;Jet OLEDB:Compact Without Replica Repair=False;User ID=Admin;Jet OLEDB:Encrypt Database=False");
-			connection.Open();
+			try
+			{
+				connection.Open();
+			}
+			catch (Exception eError)
+			{
+				AddStatusLine("Error: " + eError.Message);
+			}
 			if (connection.State == System.Data.ConnectionState.Open)
 			{
 				AddStatusLine("Fetching class " + txtFetchClass.Text + " at " + DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
@@ -685,7 +708,14 @@ namespace PELVAZA_Classifier_NS
 				return;
 			}
 			connection = new OleDbConnection("Jet OLEDB:Global Partial Bulk Ops=2;Jet OLEDB:Registry Path=;Jet OLEDB:Database Locking Mode=1;Jet OLEDB:Database Password=;Data Source=" + txtDatabase.Text + ";Password=;Jet OLEDB:Engine Type=5;Jet OLEDB:Global Bulk Transactions=1;Provider=\"Microsoft.Jet.OLEDB.4.0\";Jet OLEDB:System database=;Jet OLEDB:SFP=False;Extended Properties=;Mode=Share Deny None;Jet OLEDB:New Database Password=;Jet OLEDB:Create System Database=False;Jet OLEDB:Don\'t Copy Locale on Compact=False;Jet OLEDB:Compact Without Replica Repair=False;User ID=Admin;Jet OLEDB:Encrypt Database=False");
-			connection.Open();
+			try
+			{
+				connection.Open();
+			}
+			catch (Exception eError)
+			{
+				AddStatusLine("Error: " + eError.Message);
+			}
 			if (connection.State == System.Data.ConnectionState.Open)
 			{
 				AddStatusLine("Describing class " + txtDescribeClass.Text + " at " + DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());

@@ -18,6 +18,7 @@
 				<asp:CheckBox id="checkSearchDescriptions" runat="server" Text="Search descriptions" Checked="True"></asp:CheckBox>
 				<asp:Button id="btnKeywordSearch" runat="server" Text="Search"></asp:Button>
 			</p>
+			<asp:Label id="lblError" runat="server"></asp:Label>
 			<asp:Table id="tableClasses" runat="server"></asp:Table>
 		</form>
 	</body>

@@ -25,6 +25,7 @@ namespace PELVAZA_Class_Explorer
 		protected System.Web.UI.WebControls.CheckBox checkSearchClassNames;
 		protected System.Web.UI.WebControls.CheckBox checkSearchDescriptions;
 		protected System.Web.UI.WebControls.HyperLink HyperLink1;
+		protected System.Web.UI.WebControls.Label lblError;
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
@@ -39,9 +40,9 @@ namespace PELVAZA_Class_Explorer
 			/// Get patent classes. ///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	///
 			///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	
 
+			System.Data.OleDb.OleDbConnection conn = new System.Data.OleDb.OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dir + "\\db\\Patent Classification Database.mdb;User Id=Admin;Password=;");
 			try
 			{
-				System.Data.OleDb.OleDbConnection conn = new System.Data.OleDb.OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dir + "\\db\\Patent Classification Database.mdb;User Id=Admin;Password=;");
 				conn.Open();
 
 				// Rows with an empty Subclass are the top-level classes.
@@ -74,6 +75,8 @@ namespace PELVAZA_Class_Explorer
 			}
 			catch (Exception exc)
 			{
+				conn.Close();
+				lblError.Text = "Error: " + Server.HtmlEncode(exc.Message);
 			}
 		}
 

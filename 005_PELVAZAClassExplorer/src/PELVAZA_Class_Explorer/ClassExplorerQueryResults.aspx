@@ -13,6 +13,7 @@
 				<asp:CheckBox id="checkSearchDescriptions" runat="server" Text="Search descriptions"></asp:CheckBox>
 				<asp:Button id="btnKeywordSearch" runat="server" Text="Search"></asp:Button>
 			</p>
+			<asp:Label id="lblError" runat="server"></asp:Label>
 			<asp:Table id="tableClasses" runat="server"></asp:Table>
 			<asp:Button id="btnBackToClassList" runat="server" Text="Back to Class List"></asp:Button>
 		</form>

@@ -27,6 +27,7 @@ namespace PELVAZA_Class_Explorer
 		protected System.Web.UI.WebControls.Table tableClasses;
 		protected System.Web.UI.WebControls.Button btnBackToClassList;
 		protected System.Web.UI.WebControls.Label Label1;
+		protected System.Web.UI.WebControls.Label lblError;
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
@@ -34,11 +35,10 @@ namespace PELVAZA_Class_Explorer
 			/// Get query. ///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	///
 			///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	///	///
 
-			String	query = Request.Params["Subclass"];
+			String	query = Request.Params["Subclass"] ?? "";
 
 			// Splits at the first ".": "123.45" gives class "123" and subclass "45", and "123"
-			// gives subclass "", which selects the class's own row. A missing value throws outside
-			// the try.
+			// gives subclass "", which selects the class's own row. A missing value selects no row.
 			String	classString = query.IndexOf(".") == -1 ? query : query.Substring(0, query.IndexOf("."));
 			String	subclassString = query.IndexOf(".") == -1 ? "" : query.Substring(query.IndexOf(".") + 1);
 
@@ -51,9 +51,9 @@ namespace PELVAZA_Class_Explorer
 				
 			dir = dir.Substring(0,dir.LastIndexOf("\\bin\\"));
 
+			System.Data.OleDb.OleDbConnection conn = new System.Data.OleDb.OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dir + "\\db\\Patent Classification Database.mdb;User Id=Admin;Password=;");
 			try
 			{
-				System.Data.OleDb.OleDbConnection conn = new System.Data.OleDb.OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dir + "\\db\\Patent Classification Database.mdb;User Id=Admin;Password=;");
 				conn.Open();
 
 				// Get this subclass description.
@@ -156,6 +156,8 @@ namespace PELVAZA_Class_Explorer
 			}
 			catch (Exception exc)
 			{
+				conn.Close();
+				lblError.Text = "Error: " + Server.HtmlEncode(exc.Message);
 			}
 		}
 

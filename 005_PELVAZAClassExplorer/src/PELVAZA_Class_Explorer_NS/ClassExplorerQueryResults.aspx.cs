@@ -24,6 +24,7 @@ namespace PELVAZA_Class_Explorer_NS
 		protected System.Web.UI.WebControls.TextBox txtKeywordSearch;
 		protected System.Web.UI.WebControls.Button btnBackToClassList;
 		protected System.Web.UI.WebControls.Table tableClasses;
+		protected System.Web.UI.WebControls.Label lblError;
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
@@ -37,8 +38,8 @@ namespace PELVAZA_Class_Explorer_NS
 			// the text box, and the checkboxes keep their posted state.
 			if (!IsPostBack)
 			{
-				// A missing Query value makes Replace throw, and this code is outside the try.
-				String	queryParameter = Request.Params["Query"];
+				// A missing Query value searches for an empty term.
+				String	queryParameter = Request.Params["Query"] ?? "";
 
 				// Only if this is not a postback (a call to this page from ClassExplorer.aspx).
 
@@ -112,9 +113,9 @@ namespace PELVAZA_Class_Explorer_NS
 
 				dir = dir.Substring(0,dir.LastIndexOf("\\bin\\"));
 
+				System.Data.OleDb.OleDbConnection conn = new System.Data.OleDb.OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dir + "\\db\\Patent Classification Database.mdb;User Id=Admin;Password=;");
 				try
 				{
-					System.Data.OleDb.OleDbConnection conn = new System.Data.OleDb.OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dir + "\\db\\Patent Classification Database.mdb;User Id=Admin;Password=;");
 					conn.Open();
 
 					System.Data.OleDb.OleDbCommand	command = new System.Data.OleDb.OleDbCommand(sqlCommand, conn);
@@ -158,6 +159,8 @@ namespace PELVAZA_Class_Explorer_NS
 				}
 				catch (Exception exc)
 				{
+					conn.Close();
+					lblError.Text = "Error: " + Server.HtmlEncode(exc.Message);
 				}
 			}
 		}
