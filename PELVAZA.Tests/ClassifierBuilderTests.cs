@@ -8,7 +8,7 @@ using static PELVAZA_Tests.Helpers;
 namespace PELVAZA_Tests
 {
 	/// <summary>
-	/// The Classifier Builder (004), driven through its form's own handlers against the stand-in site.
+	/// The Classifier Builder, driven through its form's own handlers against the stand-in site.
 	/// </summary>
 	public class ClassifierBuilderTests : IDisposable
 	{

@@ -9,7 +9,7 @@ using static PELVAZA_Tests.Helpers;
 namespace PELVAZA_Tests
 {
 	/// <summary>
-	/// The Windows Forms explorer (002), opened on a working directory holding a database that
+	/// The Windows Forms explorer, opened on a working directory holding a database that
 	/// ZenmeDex filled from the stand-in site.
 	/// </summary>
 	public class ExplorerTests : IDisposable

@@ -10,7 +10,7 @@ using static PELVAZA_Tests.Helpers;
 namespace PELVAZA_Tests
 {
 	/// <summary>
-	/// The web explorer (005) over HTTP, as ./serve serves it, on a database that ZenmeDex filled
+	/// The web explorer over HTTP, as ./serve serves it, on a database that ZenmeDex filled
 	/// from the stand-in site and that was put in the site's db/ folder.
 	/// </summary>
 	public class WebExplorerTests
@@ -18,7 +18,7 @@ namespace PELVAZA_Tests
 		private WebClient		client = new WebClient { Proxy = null };
 		private Uri				uriPage;
 		private string			strPage;
-		private string			strSiteDatabase = Path.Combine(Root(), "005_PELVAZAClassExplorer/src/PELVAZA_Class_Explorer/db");
+		private string			strSiteDatabase = Path.Combine(Root(), "PELVAZA_Class_Explorer/db");
 
 		public WebExplorerTests()
 		{

@@ -13,8 +13,8 @@ using static PELVAZA_Tests.Helpers;
 namespace PELVAZA_Tests
 {
 	/// <summary>
-	/// ZenmeDex (001): the dialog that its Main opens on the working directory, over the library's
-	/// builder class (003), against the stand-in site.
+	/// ZenmeDex: the dialog that its Main opens on the working directory, over the library's
+	/// builder class, against the stand-in site.
 	/// </summary>
 	public class ZenmeDexTests : IDisposable
 	{
