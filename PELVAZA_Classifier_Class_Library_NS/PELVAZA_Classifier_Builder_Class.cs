@@ -89,17 +89,15 @@ namespace PELVAZA_Classifier_Class_Library_NS
 		private void Search()
 		{
 			ArrayList			arrayListClasses;
-			string				strClass;
 
 			queueOutputMessages.Enqueue("Search started at " + DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
 			arrayListClasses = ParseClassPage(strBeginningClass, connection);
 
 			iCurrentClass = 0;
 
-			foreach (object objectClass in arrayListClasses)
+			foreach (string strClass in arrayListClasses)
 			{
 				iCurrentClass ++;
-				strClass = (string)objectClass;
 				strCurrentClass = strClass;
 
 				ParseSubclassPage(strClass, bOverrideFreshness, connection);
@@ -130,7 +128,7 @@ namespace PELVAZA_Classifier_Class_Library_NS
 			MatchCollection			collectionMatches;
 			// With an empty starting class every class is included; otherwise classes are included
 			// from the named one onward, in page order.
-			bool					b = strBeginningClass.Length > 0 ? false : true;
+			bool					bDoAdd = strBeginningClass.Length > 0 ? false : true;
 
 			// Up to five attempts. Success breaks out; after five failures an empty or partial
 			// list is returned without any further error.
@@ -164,12 +162,12 @@ namespace PELVAZA_Classifier_Class_Library_NS
 						string				strTitle = match.Groups[2].Value.Trim();
 						int					iCount;
 
-						if ((! b) && (strID == strBeginningClass))
+						if ((! bDoAdd) && (strID == strBeginningClass))
 						{
-							b = true;
+							bDoAdd = true;
 						}
 
-						if (b)
+						if (bDoAdd)
 						{
 							try
 							{
@@ -286,13 +284,13 @@ namespace PELVAZA_Classifier_Class_Library_NS
 							string				strID = "";
 							int					iIndentLevel = 0;
 							int					iParent = 0;
-							Match				temp;
+							Match				matchPart;
 
-							temp = regexSubclassID.Match(match.Value);
+							matchPart = regexSubclassID.Match(match.Value);
 
-							if (temp.Success)
+							if (matchPart.Success)
 							{
-								strID = temp.Groups[1].Value;
+								strID = matchPart.Groups[1].Value;
 							}
 							else
 							{
@@ -313,11 +311,11 @@ namespace PELVAZA_Classifier_Class_Library_NS
 								}
 							}
 
-							temp = regexSubclassIndent.Match(match.Value);
+							matchPart = regexSubclassIndent.Match(match.Value);
 
-							if (temp.Success)
+							if (matchPart.Success)
 							{
-								string				strIndentLevel = temp.Groups[1].Value.Trim();
+								string				strIndentLevel = matchPart.Groups[1].Value.Trim();
 								
 								if (strIndentLevel.Length > 0)
 								{
@@ -490,9 +488,9 @@ namespace PELVAZA_Classifier_Class_Library_NS
 						matchSection = regexClassDescriptionNotes.Match(strSource);
 						collectionMatches = regexClassDescriptionNoteSet.Matches(matchSection.Value);
 
-						foreach (Match match_2 in collectionMatches)
+						foreach (Match matchNote in collectionMatches)
 						{
-							string				strNote = match_2.Groups[1].Value.Trim();
+							string				strNote = matchNote.Groups[1].Value.Trim();
 							
 							if (strNote.Length > 0)
 							{
@@ -515,10 +513,10 @@ namespace PELVAZA_Classifier_Class_Library_NS
 
 						collectionMatches = regexSubclassDescriptions.Matches(strSource);
 
-						foreach (Match match_2 in collectionMatches)
+						foreach (Match matchSubclassDescription in collectionMatches)
 						{
-							string				strSubclass = match_2.Groups[1].Value.Trim();
-							string				strSubclassDescription = match_2.Groups[2].Value.Trim();
+							string				strSubclass = matchSubclassDescription.Groups[1].Value.Trim();
+							string				strSubclassDescription = matchSubclassDescription.Groups[2].Value.Trim();
 
 							if (strSubclassDescription.IndexOf("This subclass is indented under ") != -1 && strSubclassDescription.IndexOf("size=\"-1\">") != -1)
 							{
