@@ -335,8 +335,8 @@ namespace PELVAZA_Classifier_NS
 					}
 					// Group 1 takes exactly three characters, so only three-character class IDs
 					// are picked up.
-					Regex patent = new Regex("size=\"-1\">(...)</font>.*?size=\"-1\">(.*?)</font></td>", RegexOptions.IgnoreCase);
-					MatchCollection matches = patent.Matches(strData);
+					Regex classData = new Regex("size=\"-1\">(...)</font>.*?size=\"-1\">(.*?)</font></td>", RegexOptions.IgnoreCase);
+					MatchCollection matches = classData.Matches(strData);
 					foreach (Match match in matches)
 					{
 						string strClassID = match.Groups[1].Value.Trim();
@@ -569,12 +569,12 @@ namespace PELVAZA_Classifier_NS
 						}
 					}
 
-					Regex descriptions1 = new Regex("List of Patents for .*?subclass (.*?)\\].*?<tr><td> </td><td><font face=\"Verdana, Arial, Helvetica, sans-serif\" size=\"-1\">(.*?)</font></td></tr>", RegexOptions.IgnoreCase);
-					MatchCollection definitions1 = descriptions1.Matches(strData);
-					foreach (Match definition1 in definitions1)
+					Regex definitionRegex = new Regex("List of Patents for .*?subclass (.*?)\\].*?<tr><td> </td><td><font face=\"Verdana, Arial, Helvetica, sans-serif\" size=\"-1\">(.*?)</font></td></tr>", RegexOptions.IgnoreCase);
+					MatchCollection definitions = definitionRegex.Matches(strData);
+					foreach (Match definition in definitions)
 					{
-						string strSubclassID = definition1.Groups[1].Value.Trim();
-						string strDefinition = definition1.Groups[2].Value.Trim();
+						string strSubclassID = definition.Groups[1].Value.Trim();
+						string strDefinition = definition.Groups[2].Value.Trim();
 						if (strDefinition.IndexOf("This subclass is indented under ") != -1 && strDefinition.IndexOf("size=\"-1\">") != -1)
 						{
 							// 10 is the length of size="-1">, so the text starts just after that
