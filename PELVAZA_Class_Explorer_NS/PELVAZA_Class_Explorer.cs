@@ -114,7 +114,7 @@ namespace PELVAZA_Class_Explorer_NS
 			this.btnLoadDatabase.Size = new System.Drawing.Size(96, 23);
 			this.btnLoadDatabase.TabIndex = 3;
 			this.btnLoadDatabase.Text = "Load Database";
-			this.btnLoadDatabase.Click += new System.EventHandler(this.btnSelectDatabase_Click);
+			this.btnLoadDatabase.Click += new System.EventHandler(this.btnLoadDatabase_Click);
 			// 
 			// label2
 			// 
@@ -304,7 +304,7 @@ namespace PELVAZA_Class_Explorer_NS
 			}
 		}
 
-		private void btnSelectDatabase_Click(object sender, System.EventArgs e)
+		private void btnLoadDatabase_Click(object sender, System.EventArgs e)
 		{
 			OpenFileDialog ofd = new OpenFileDialog();
 			ofd.Filter = "Microsoft Access database (*.mdb)|*.mdb";
@@ -317,7 +317,7 @@ namespace PELVAZA_Class_Explorer_NS
 
 		private void treeClasses_BeforeExpand(object sender, System.Windows.Forms.TreeViewCancelEventArgs e)
 		{
-			string strClass, strClassAllSubclasses, strClass2, strSubclass;
+			string strClass, strClassAndSubclass, strChildClass, strSubclass;
 
 
 			// Node text has the form "key: title", and the part before the colon is the key into
@@ -328,10 +328,10 @@ namespace PELVAZA_Class_Explorer_NS
 			{
 				// Each child's key must hold a "/", so "123/45: Title" splits into class "123" and
 				// subclass "45". A child key without "/" makes Substring throw.
-				strClassAllSubclasses			= node.Text.Substring(0, node.Text.IndexOf(":"));
-				strClass2						= strClassAllSubclasses.Substring(0, strClassAllSubclasses.IndexOf("/"));
-				strSubclass						= strClassAllSubclasses.Substring(strClassAllSubclasses.IndexOf("/") + 1);
-				loader.InsertNodeUpward(strClass2, strSubclass);
+				strClassAndSubclass				= node.Text.Substring(0, node.Text.IndexOf(":"));
+				strChildClass					= strClassAndSubclass.Substring(0, strClassAndSubclass.IndexOf("/"));
+				strSubclass						= strClassAndSubclass.Substring(strClassAndSubclass.IndexOf("/") + 1);
+				loader.InsertNodeUpward(strChildClass, strSubclass);
 			}
 		}
 
