@@ -1,4 +1,4 @@
-<%@ Page language="c#" AutoEventWireup="false" Inherits="PELVAZA_Class_Explorer.WebForm1" %>
+<%@ Page language="c#" AutoEventWireup="false" Inherits="PELVAZA_Class_Explorer.ClassExplorer" %>
 <html>
 	<head>
 		<title>PELVAZA Class Explorer: Class List</title>

@@ -7,9 +7,9 @@ namespace PELVAZA_Class_Explorer
 	using System.Web.UI.HtmlControls;
 
 	/// <summary>
-	/// Summary description for WebForm1.
+	/// Lists every class, with a jump box and a keyword search.
 	/// </summary>
-	public class WebForm1 : System.Web.UI.Page
+	public class ClassExplorer : System.Web.UI.Page
 	{
 		protected System.Web.UI.WebControls.Label Label1;
 		protected System.Web.UI.WebControls.Label Label2;

@@ -1,4 +1,4 @@
-<%@ Page language="c#" AutoEventWireup="false" Inherits="PELVAZA_Class_Explorer.ClassExplorerQuery" %>
+<%@ Page language="c#" AutoEventWireup="false" Inherits="PELVAZA_Class_Explorer.ClassExplorerSubclass" %>
 <html>
 	<head>
 		<title>PELVAZA Class Explorer: Subclass</title>

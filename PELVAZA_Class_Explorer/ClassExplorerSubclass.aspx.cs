@@ -10,7 +10,7 @@ namespace PELVAZA_Class_Explorer
 	/// Shows one class or subclass, a link to its parent and a table of its children, chosen by the
 	/// "Subclass" query value.
 	/// </summary>
-	public class ClassExplorerQuery : System.Web.UI.Page
+	public class ClassExplorerSubclass : System.Web.UI.Page
 	{
 		protected System.Web.UI.WebControls.HyperLink HyperLink1;
 		protected System.Web.UI.WebControls.Label Label2;
@@ -96,14 +96,13 @@ namespace PELVAZA_Class_Explorer
 						String	subClass = reader.GetString(1);
 						String	displaySubClass = superClass + (subClass.Length > 0 ? " / " + subClass : "");
 						String	queryableSubClass = superClass + (subClass.Length > 0 ? "." + subClass : "");
-						// Column 2 is Title.
-						String	description = reader.GetString(2);
+						String	title = reader.GetString(2);
 
 						// The link uses the "." form so this page can split it again.
 						lblParentClass.Text = "<a href=\".\\ClassExplorerSubclass.aspx?Subclass="
 							+ queryableSubClass + "\">" 
 							+ displaySubClass + ": "
-							+ description
+							+ title
 							+ "</a>";
 					}
 					else
@@ -126,14 +125,14 @@ namespace PELVAZA_Class_Explorer
 						String	subClass = reader.GetString(1);
 						String	displaySubClass = superClass + (subClass.Length > 0 ? " / " + subClass : "");
 						String	queryableSubClass = superClass + (subClass.Length > 0 ? "." + subClass : "");
-						String	description = reader.GetString(2);
+						String	title = reader.GetString(2);
 
 						System.Web.UI.WebControls.TableCell	cell1 = new System.Web.UI.WebControls.TableCell();
 						cell1.Text = "<a href=\"./ClassExplorerSubclass.aspx?Subclass="
 							+ queryableSubClass + "\">" + displaySubClass + "</a>";
 						System.Web.UI.WebControls.TableCell	cell2 = new System.Web.UI.WebControls.TableCell();
 						cell2.Text = "<a href=\"./ClassExplorerSubclass.aspx?Subclass="
-							+ queryableSubClass + "\">" + description + "</a>";
+							+ queryableSubClass + "\">" + title + "</a>";
 						System.Web.UI.WebControls.TableRow	row = new System.Web.UI.WebControls.TableRow();
 
 						row.Cells.Add(cell1);

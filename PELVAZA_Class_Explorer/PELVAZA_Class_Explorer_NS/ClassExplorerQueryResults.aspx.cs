@@ -137,15 +137,14 @@ namespace PELVAZA_Class_Explorer_NS
 						// and shows the class alone.
 						String	displaySubClass = superClass + (subClass.Length > 0 ? " / " + subClass : "");
 						String	queryableSubClass = superClass + (subClass.Length > 0 ? "." + subClass : "");
-						// Column 2 is Title.
-						String	description = reader.GetString(2);
+						String	title = reader.GetString(2);
 
 						System.Web.UI.WebControls.TableCell	cell1 = new System.Web.UI.WebControls.TableCell();
 						cell1.Text = "<a href=\"./ClassExplorerSubclass.aspx?Subclass="
 							+ queryableSubClass + "\">" + displaySubClass + "</a>";
 						System.Web.UI.WebControls.TableCell	cell2 = new System.Web.UI.WebControls.TableCell();
 						cell2.Text = "<a href=\"./ClassExplorerSubclass.aspx?Subclass="
-							+ queryableSubClass + "\">" + description + "</a>";
+							+ queryableSubClass + "\">" + title + "</a>";
 						System.Web.UI.WebControls.TableRow	row = new System.Web.UI.WebControls.TableRow();
 
 						row.Cells.Add(cell1);
